@@ -174,10 +174,10 @@ namespace Priveren.Web.Common
 		/// <returns></returns>
 		public static string XMLDecode(string sValue)
 		{
-			sValue = sValue.Replace("&amp;", "&");
 			sValue = sValue.Replace("&lt;", "<");
 			sValue = sValue.Replace("&gt;", ">");
 			sValue = sValue.Replace("&quot;", "\"");
+			sValue = sValue.Replace("&amp;", "&");
 			return sValue;
 		}
 
@@ -418,7 +418,7 @@ namespace Priveren.Web.Common
 			while (i < stringLen) 
 			{
 				int nBRTagIndex = htmlString.IndexOf("<br>", i);
-				if(nBRTagIndex > 1) 
+				if(nBRTagIndex != -1) 
 				{
 					int nSpaceCount = 0;					
 					int index = 0;

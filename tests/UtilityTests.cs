@@ -57,6 +57,12 @@ namespace Priveren.Web.Common.Tests
 		}
 
 		[Fact]
+		public void XmlDecodeUndoesAnEscapedEntityOnce()
+		{
+			Assert.Equal("&lt;", Utility.XMLDecode(Utility.XMLEncode("&lt;")));
+		}
+
+		[Fact]
 		public void LogLineLosesCommasAndIsCutShort()
 		{
 			AspNetHost pHost = AspNetHost.Create();
@@ -91,6 +97,13 @@ namespace Priveren.Web.Common.Tests
 		public void TextBecomesHtmlKeepingIndentation()
 		{
 			Assert.Equal("line one<br>&nbsp;&nbsp;two<br>&nbsp;three", Utility.GetHTMLString("line one\r\n  two\r\n three"));
+		}
+
+		[Fact]
+		public void TextIndentedRightAfterAnEarlyBreakBecomesHtml()
+		{
+			Assert.Equal("a<br>&nbsp;&nbsp;b", Utility.GetHTMLString("a\r\n  b"));
+			Assert.Equal("<br>&nbsp;&nbsp;x", Utility.GetHTMLString("\r\n  x"));
 		}
 
 		[Fact]
