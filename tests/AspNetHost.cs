@@ -11,15 +11,16 @@ namespace Priveren.Web.Common.Tests
 	public class AspNetHost : MarshalByRefObject
 	{
 		/// <summary>
-		/// Creates the host in a folder whose bin/ holds the test's assemblies.
+		/// Creates the host in the test's output folder, whose aspnet/bin/ gets the test's
+		/// assemblies.
 		/// </summary>
 		public static AspNetHost Create()
 		{
 			string sOutput = Path.GetDirectoryName(new Uri(typeof(AspNetHost).Assembly.CodeBase).LocalPath);
-			string sRoot = Path.Combine(Path.GetTempPath(), "aspnet-" + Guid.NewGuid().ToString("N"));
+			string sRoot = Path.Combine(sOutput, "aspnet");
 			Directory.CreateDirectory(Path.Combine(sRoot, "bin"));
 			foreach (string sFile in Directory.GetFiles(sOutput, "*.dll"))
-				File.Copy(sFile, Path.Combine(sRoot, "bin", Path.GetFileName(sFile)));
+				File.Copy(sFile, Path.Combine(sRoot, "bin", Path.GetFileName(sFile)), true);
 			return (AspNetHost)ApplicationHost.CreateApplicationHost(typeof(AspNetHost), "/", sRoot);
 		}
 

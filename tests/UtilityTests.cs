@@ -7,6 +7,7 @@ namespace Priveren.Web.Common.Tests
 	public class UtilityTests
 	{
 		private static readonly string NL = Environment.NewLine;
+		private static readonly Lazy<AspNetHost> s_Host = new Lazy<AspNetHost>(AspNetHost.Create);
 
 		[Fact]
 		public void SizeShowsAmountAndUnit()
@@ -19,7 +20,7 @@ namespace Priveren.Web.Common.Tests
 		[Fact]
 		public void CookieIsSetInTheResponseUnderTheUsersKey()
 		{
-			Assert.Equal("ann_theme=blue;" + DateTime.Now.AddYears(100).Year, AspNetHost.Create().SetCookie("ann", "theme", "blue"));
+			Assert.Equal("ann_theme=blue;" + DateTime.Now.AddYears(100).Year, s_Host.Value.SetCookie("ann", "theme", "blue"));
 		}
 
 		[Fact]
@@ -65,9 +66,8 @@ namespace Priveren.Web.Common.Tests
 		[Fact]
 		public void LogLineLosesCommasAndIsCutShort()
 		{
-			AspNetHost pHost = AspNetHost.Create();
-			Assert.Contains("System.Web: a b" + NL, pHost.WriteLog("a, b"));
-			Assert.Contains("System.Web: " + new string('x', 79) + NL, pHost.WriteLog(new string('x', 81)));
+			Assert.Contains("System.Web: a b" + NL, s_Host.Value.WriteLog("a, b"));
+			Assert.Contains("System.Web: " + new string('x', 79) + NL, s_Host.Value.WriteLog(new string('x', 81)));
 		}
 
 		[Fact]
