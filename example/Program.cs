@@ -1,5 +1,4 @@
 using System;
-using Priveren.Web.Common;
 
 namespace Priveren.Web.Common.Example
 {
