@@ -547,6 +547,8 @@ namespace Priveren.Web.Common
                 }
 
                 nWordStart = nNextQuestPos + 1;
+                if (nWordStart + 1 >= sText.Length)
+                    return sText;	// no encoding letter and '?' after the charset, return the original text
                 // Any encoding letter other than B, in either case, is decoded as Q.
                 bool bIsBEncoded = (Char.ToUpper(sText[nWordStart]) == 'B');
                 // Skips the encoding letter and the '?' after it.
@@ -651,6 +653,8 @@ namespace Priveren.Web.Common
             }
 
             nWordStart = nNextQuestPos + 1;
+            if (nWordStart + 1 >= sWord.Length)
+                return sWord;	// no encoding letter and '?' after the charset, return the original text
             bool bIsBEncoded = (Char.ToUpper(sWord[nWordStart]) == 'B');
             nWordStart += 2;
 

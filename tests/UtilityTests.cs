@@ -126,7 +126,7 @@ namespace Priveren.Web.Common.Tests
 		[Fact]
 		public void UndecodableEncodedWordsGiveTheOriginal()
 		{
-			foreach (string sText in new[] { "=?utf-8?B?SsO8", "=??B?SsO8?=", "=?utf-8?B?!!!?=", "=?no-such-charset?Q?a?=" })
+			foreach (string sText in new[] { "=?utf-8?B?SsO8", "=??B?SsO8?=", "=?utf-8?B?!!!?=", "=?no-such-charset?Q?a?=", "=?utf-8?", "=?utf-8?B" })
 			{
 				Assert.Equal("x " + sText, Utility.DecodeText("x " + sText));
 				Assert.Equal(sText, Utility.DecodeWord(sText));
