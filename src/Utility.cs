@@ -422,17 +422,17 @@ namespace Priveren.Web.Common
 				{
 					int nSpaceCount = 0;					
 					int index = 0;
-					int temp = 0;
+					int nScanIndex = 0;
 
-					index = temp = nBRTagIndex+4;
+					index = nScanIndex = nBRTagIndex+4;
 					if(index < stringLen) 
 					{
-						string sChar = htmlString.Substring(temp,1);
-						while(sChar.Equals(" ") && (temp+1 < stringLen)) 
+						string sChar = htmlString.Substring(nScanIndex,1);
+						while(sChar.Equals(" ") && (nScanIndex+1 < stringLen)) 
 						{
 							nSpaceCount += 1;					
-							temp += 1;
-							sChar = htmlString.Substring(temp,1);
+							nScanIndex += 1;
+							sChar = htmlString.Substring(nScanIndex,1);
 						}
 						if(nSpaceCount > 0) 
 						{
@@ -506,20 +506,20 @@ namespace Priveren.Web.Common
              * One important observation is the provideds string will have =? then use "Q" encoding stream ?= end
              */
             int nIndex = 0;
-            string strEncode = string.Empty;
+            string strDecoded = string.Empty;
 
             do
             {
                 int nWordStart = sText.IndexOf("=?", nIndex);
                 if (nWordStart == -1)
                 {
-                    strEncode += sText.Substring(nIndex);
+                    strDecoded += sText.Substring(nIndex);
                     break;
                 }
 
                 if (nWordStart > nIndex)
                 {
-                    strEncode += sText.Substring(nIndex, nWordStart - nIndex);
+                    strDecoded += sText.Substring(nIndex, nWordStart - nIndex);
                 }
 
                 nWordStart += 2;
@@ -590,14 +590,14 @@ namespace Priveren.Web.Common
                     {
                         return sText;
                     }
-                    strEncode += word;
+                    strDecoded += word;
                 }
                 // Continues after the closing "?=".
                 nIndex = nNextQuestPos + 2;
 
             } while (nIndex < sText.Length);
 
-            return strEncode;
+            return strDecoded;
         }
 
         /// <summary>
@@ -739,17 +739,17 @@ namespace Priveren.Web.Common
 			    return sWord;
 
 		    // .Net doesn't support these aliases
-            bool bIsEncodered = false;
+            bool bUseBEncoding = false;
             if (string.Compare(charset, "gbk", true) == 0 || 
 			    string.Compare(charset, "gb18030", true) == 0)
             {
 			    charset = "gb2312";
-                bIsEncodered = true;
+                bUseBEncoding = true;
             }
             else if (string.Compare(charset, "iso-2022-jp-2", true) == 0)
             {
 			    charset = "iso-2022-jp";
-                bIsEncodered = true;
+                bUseBEncoding = true;
             }
 		    else if (string.Compare(charset, "sen_850200_b", true) == 0)
 			    charset = "iso-8859-15";
@@ -769,7 +769,7 @@ namespace Priveren.Web.Common
 		    }
             // B encoding is chosen for the GB, Big5 and ISO-2022-JP families, and Q for all other
             // charsets.
-            if (bIsEncodered || string.Compare(charset, "iso-2022-jp", true) == 0 ||
+            if (bUseBEncoding || string.Compare(charset, "iso-2022-jp", true) == 0 ||
                 string.Compare(charset, "gb2312", true) == 0 || string.Compare(charset, "big5", true) == 0)
                 pEncodedWord.EncodingType = 'B';
             else
