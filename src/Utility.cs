@@ -409,9 +409,9 @@ namespace Priveren.Web.Common
 		{
 			// Line breaks become <br>, and spaces right after a <br> become &nbsp; so the
 			// indentation of each line survives HTML whitespace collapsing.
-			string htmlString = textString.Replace("\r\n", "<br>").ToString();
+			string htmlString = textString.Replace("\r\n", "<br>");
 			int stringLen = htmlString.Length;
-			StringBuilder htmlStringBuilder = new StringBuilder(htmlString.ToString());
+			StringBuilder htmlStringBuilder = new StringBuilder(htmlString);
 			int nAddedChars = 0;			
 
 			int i = 0;
@@ -421,10 +421,8 @@ namespace Priveren.Web.Common
 				if(nBRTagIndex != -1) 
 				{
 					int nSpaceCount = 0;					
-					int index = 0;
-					int nScanIndex = 0;
-
-					index = nScanIndex = nBRTagIndex+4;
+					int index = nBRTagIndex+4;
+					int nScanIndex = index;
 					if(index < stringLen) 
 					{
 						string sChar = htmlString.Substring(nScanIndex,1);
@@ -704,11 +702,9 @@ namespace Priveren.Web.Common
         /// </summary>
         public static bool IsAscii(string sWord)
         {
-            char ch = (char)0;
             for (int i=0; i<sWord.Length; i++)
             {
-                ch = sWord[i];
-                if (ch > 127)
+                if (sWord[i] > 127)
                     return false;
             }
 
@@ -876,15 +872,14 @@ namespace Priveren.Web.Common
             if (SplitName(strNewName, ref strFirstName, ref strLastName))
             {
                 rtn = new string[2];
-                rtn.Initialize();
                 rtn[0] = EncodeWord(strFirstName, strCharset);
                 rtn[1] = EncodeWord(strLastName, strCharset);
                 return rtn;
             }
 
-            string[] rtn1 = new string[1];
-            rtn1[0] = strName;
-            return rtn1;
+            rtn = new string[1];
+            rtn[0] = strName;
+            return rtn;
         }
 
         public static bool StringFindEx(string str, string toFind)
